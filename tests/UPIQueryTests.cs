@@ -1,19 +1,27 @@
 using Concevis.Data.Common;
 using System;
+using System.Configuration;
 using System.Data.Common;
 using System.IO;
+using System.Linq;
+using System.Net;
 using UPIQuery.UPIQueryService;
 using Xunit;
 
 namespace UPIQuery.Tests
 {
     /// <summary>
-    /// The refusal texts through UPIQuery's own calls, against an SQLite file made from the shipped schema.
+    /// The jobs through UPIQuery's own calls, against the service's stand-in and an SQLite file made from the shipped schema.
     /// </summary>
     public class UPIQueryTests
     {
         private static readonly CDbValueInt32 Deutsch = new CDbValueInt32(1);
         private static readonly CDbObjectFactory Database = CreateDatabase();
+
+        static UPIQueryTests()
+        {
+            UPIServer.Program.Start("user", "password", ConfigurationManager.AppSettings["UPIQueryServiceUrl"], Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "register.txt"));
+        }
 
         private static CDbObjectFactory CreateDatabase()
         {
@@ -72,6 +80,55 @@ namespace UPIQuery.Tests
                 Assert.Equal(UPISearchPersonResponseType.NOT_FOUND, result.SearchResult);
                 Assert.Equal(reason == 1 ? "Name fehlt" : "2: detail (comment)", result.RefusedReason);
             }
+        }
+
+        [Fact]
+        public void GetInfoPerson_AcceptsRegisteredNumber_RefusesOther_RejectsLetters()
+        {
+            UPIInfoPerson person = UPIQuery.getInfoPerson("user", "password", "756.1234.5678.97", Deutsch, Database, null, null);
+            Assert.True(person.Accepted);
+            Assert.Equal(7561234567897UL, person.latestAhvvn);
+            Assert.Equal("Muster", person.ValuesStoredUnderAhvvn.officialName);
+            Assert.Equal(new DateTime(1970, 5, 1), person.ValuesStoredUnderAhvvn.dateOfBirth.Item);
+
+            person = UPIQuery.getInfoPerson("user", "password", "756.0000.0000.00", Deutsch, Database, null, null);
+            Assert.False(person.Accepted);
+            Assert.Equal(7560000000000UL, person.m_InputAHVN);
+            Assert.Equal("Person unbekannt", person.RefusedReason);
+
+            Assert.Throws<InvalidCastException>(() => UPIQuery.getInfoPerson("user", "password", "756.1234.5678.9A", Deutsch, Database, null, null));
+        }
+
+        [Theory]
+        [InlineData("muster", null, null, null, UPISearchPersonResponseType.MORE_PERSONS, "7561234567897 7569876543210")]
+        [InlineData("Muster", "ITEM2", null, null, UPISearchPersonResponseType.EXACT_ONE_PERSON, "7569876543210")]
+        [InlineData("Muster", null, "Bern;CH", null, UPISearchPersonResponseType.EXACT_ONE_PERSON, "7561234567897")]
+        [InlineData("Muster", null, null, "1972-03-15", UPISearchPersonResponseType.EXACT_ONE_PERSON, "7569876543210")]
+        [InlineData("Dupont", null, "Paris;FR", null, UPISearchPersonResponseType.EXACT_ONE_PERSON, "7561111111116")]
+        [InlineData("Dupont", null, "Paris;CH", null, UPISearchPersonResponseType.NOT_FOUND, "")]
+        [InlineData(null, "unknown", "Bern", null, UPISearchPersonResponseType.NO_SEARCH_CRITERIUM, "")]
+        public void SearchPerson_MapsCriteria(string officialName, string sex, string placeOfBirth, string dateOfBirth, UPISearchPersonResponseType expected, string ahvvns)
+        {
+            UPISearchPersonParams searchParams = new UPISearchPersonParams { OfficialName = officialName, Sex = sex, PlaceOfBirth = placeOfBirth };
+            searchParams.DateOfBirth = dateOfBirth == null ? (DateTime?)null : DateTime.Parse(dateOfBirth);
+            UPISearchPersonResult result = UPIQuery.searchPerson("user", "password", searchParams, Deutsch, Database, null, null);
+            Assert.Equal(expected, result.SearchResult);
+            Assert.Equal(ahvvns, string.Join(" ", result.PersonList.Select(person => person.latestAhvvn)));
+        }
+
+        [Fact]
+        public void SearchPerson_WithoutOfficialName_IsRefusedWithItsText()
+        {
+            UPISearchPersonResult result = UPIQuery.searchPerson("user", "password", new UPISearchPersonParams { Firstnames = "Hans" }, Deutsch, Database, null, null);
+            Assert.Equal(UPISearchPersonResponseType.NOT_FOUND, result.SearchResult);
+            Assert.Equal("Name fehlt", result.RefusedReason);
+        }
+
+        [Fact]
+        public void Authenticate_TrueWithRightCredentialsOnly()
+        {
+            Assert.True(UPIQuery.Authenticate(new NetworkCredential("user", "password"), null));
+            Assert.False(UPIQuery.Authenticate(new NetworkCredential("user", "wrong"), null));
         }
     }
 }
