@@ -479,9 +479,9 @@ namespace UPIQuery
 
             try
             {
-                // The response is not disposed, and its content is not looked at. Reaching the
+                // The response is closed at once, and its content is not looked at. Reaching the
                 // service is all that counts.
-                webRequest.GetResponse();
+                webRequest.GetResponse().Close();
                 success = true;
             }
             catch (Exception)

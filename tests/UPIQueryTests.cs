@@ -127,7 +127,9 @@ namespace UPIQuery.Tests
         [Fact]
         public void Authenticate_TrueWithRightCredentialsOnly()
         {
-            Assert.True(UPIQuery.Authenticate(new NetworkCredential("user", "password"), null));
+            // More calls than the two connections a host gets: each call must give its connection back.
+            for (int call = 0; call < 3; call++)
+                Assert.True(UPIQuery.Authenticate(new NetworkCredential("user", "password"), null));
             Assert.False(UPIQuery.Authenticate(new NetworkCredential("user", "wrong"), null));
         }
     }
