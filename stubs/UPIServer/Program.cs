@@ -39,16 +39,16 @@ namespace UPIServer
             List<searchPersonResponseTypeAcceptedMaybeFoundCandidate> register = File.ReadAllLines(registerFile).Where(line => line.Length > 0).Select(ReadPerson).ToList();
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add(prefix);
-            listener.AuthenticationSchemes = AuthenticationSchemes.Basic;
             listener.Start();
-            new Thread(() => { while (true) Answer(listener.GetContext(), user, password, register); }) { IsBackground = true }.Start();
+            // Basic authentication is checked in Answer: Mono's listener, when it challenges a request itself, can leave a waiting GetContext blocked for good.
+            string authorization = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
+            new Thread(() => { while (true) Answer(listener.GetContext(), authorization, register); }) { IsBackground = true }.Start();
         }
 
-        private static void Answer(HttpListenerContext context, string user, string password, List<searchPersonResponseTypeAcceptedMaybeFoundCandidate> register)
+        private static void Answer(HttpListenerContext context, string authorization, List<searchPersonResponseTypeAcceptedMaybeFoundCandidate> register)
         {
             HttpListenerResponse response = context.Response;
-            HttpListenerBasicIdentity identity = context.User == null ? null : (HttpListenerBasicIdentity)context.User.Identity;
-            if (identity == null || identity.Name != user || identity.Password != password)
+            if (context.Request.Headers["Authorization"] != authorization)
             {
                 response.StatusCode = 401;
                 response.AddHeader("WWW-Authenticate", "Basic realm=\"UPIQueryService\"");
