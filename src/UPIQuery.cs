@@ -320,7 +320,7 @@ namespace UPIQuery
                 // Boxing the nullable DateTime stores a plain DateTime in Item. The full date is
                 // always sent as yearMonthDay, so a partly known birth date cannot be passed from
                 // here.
-                datePartiallyKnown.Item = (object)searchParams.DateOfBirth;
+                datePartiallyKnown.Item = searchParams.DateOfBirth;
 
                 request.dateOfBirth = datePartiallyKnown;
                 bAtleastOneParamIsSetup = true;
