@@ -89,10 +89,10 @@ namespace UPIQuery
         private ulong ahvvn;
         private UPIQueryService.valuesStoredUnderAhvvn_Type valuesStoredUnderAhvvn;
 
-        public UPISearchPerson(ulong ahvvn, UPIQueryService.valuesStoredUnderAhvvn_Type valuesStoredUnderAhvvn_Type)
+        public UPISearchPerson(ulong ahvvn, UPIQueryService.valuesStoredUnderAhvvn_Type valuesStoredUnderAhvvn)
         {
             this.ahvvn = ahvvn;
-            this.valuesStoredUnderAhvvn = valuesStoredUnderAhvvn_Type;
+            this.valuesStoredUnderAhvvn = valuesStoredUnderAhvvn;
         }
 
         public ulong latestAhvvn
